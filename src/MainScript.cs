@@ -74,9 +74,9 @@ public class MainScript : MonoBehaviour {
 		Screen.orientation		=	ScreenOrientation.Portrait;
 		Screen.sleepTimeout		=	SleepTimeout.SystemSetting;
 
-		if(!Directory.Exists(Application.persistentDataPath + "/Xml"))
+		if(!Directory.Exists(Application.persistentDataPath + "/xml"))
 		{
-			Directory.CreateDirectory(Application.persistentDataPath + "/Xml");
+			Directory.CreateDirectory(Application.persistentDataPath + "/xml");
 		}
 		if(!Directory.Exists(Application.persistentDataPath + "/Images"))
 		{
