@@ -247,7 +247,11 @@ namespace UnityEngine
             bool more;
             try { more = coroutine.routine.MoveNext(); }
             catch (Exception e) { Console.Error.WriteLine(e); more = false; }
-            if (!more) Stop(coroutine);
+            if (!more)
+            {
+                Stop(coroutine);
+                return;
+            }
             coroutine.wait = coroutine.routine.Current;
             coroutine.since = Time.time;
             coroutine.frame = frameCount;
