@@ -106,7 +106,7 @@ public class MainScript : MonoBehaviour {
 
 	public void Initialize()
 	{
-		if(Application.internetReachability == NetworkReachability.ReachableViaLocalAreaNetwork)
+		if(Application.internetReachability != NetworkReachability.NotReachable)
 		{
 			StartCoroutine(DownloadList());
 		}else if(File.Exists(Application.persistentDataPath + "/xml/List.xml")){
@@ -128,6 +128,14 @@ public class MainScript : MonoBehaviour {
 		XmlDoc = new XmlDocument ();
 		WWW List = new WWW ("http://arcontent.example/OnlineAR/Xml/List.xml");
 		yield return List;
+		if(!string.IsNullOrEmpty(List.error))
+		{
+			if(File.Exists(Application.persistentDataPath + "/xml/List.xml"))
+			{
+				StartCoroutine(ReadList());
+			}
+			yield break;
+		}
 		XmlDoc.LoadXml (List.text);
 		node = XmlDoc.ChildNodes [0];
 		XmlDoc.Save (Application.persistentDataPath + "/xml/List.xml");
@@ -142,7 +150,7 @@ public class MainScript : MonoBehaviour {
 			{
 				StartCoroutine(ImageLoader(node.ChildNodes[a].Name,node.ChildNodes[a],"file:///" + Application.persistentDataPath + "/Images/" + node.ChildNodes[a].Name + ".png"));
 			}
-			else if(Application.internetReachability == NetworkReachability.ReachableViaLocalAreaNetwork)
+			else if(Application.internetReachability != NetworkReachability.NotReachable)
 			{
 				StartCoroutine(ImageLoader(node.ChildNodes[a].Name,node.ChildNodes[a],"http://arcontent.example/OnlineAR/Images/" + node.ChildNodes[a].Name + ".png"));
 			}
@@ -433,6 +441,7 @@ public class MainScript : MonoBehaviour {
 	public void SignOutAct()
 	{
 		File.Delete(Application.persistentDataPath + "/UserAcount/user.txt");
+		FaveNodes = null;
 		Entrance.SetActive(true);
 		ProfileUser.SetActive(false);
 	}
@@ -480,7 +489,7 @@ public class MainScript : MonoBehaviour {
 		}else if(ForgetPanel.activeInHierarchy){
 			Entrance.SetActive(true);
 			ForgetPanel.SetActive(false);
-		}else if(JournalListPage.activeInHierarchy && node.Name == "Elements" && !ExitPage.activeInHierarchy){
+		}else if(JournalListPage.activeInHierarchy && (node == null || node.Name == "Elements") && !ExitPage.activeInHierarchy){
 			ExitPage.SetActive(true);
 		}else if(ExitPage.activeInHierarchy && JournalListPage.activeInHierarchy){
 			ExitPage.SetActive(false);
@@ -608,6 +617,11 @@ public class Menu_GlobalVars {
 					ScrCtrl.GetComponent<MainScript>().MessagePanel.SetActive(true);
 					ScrCtrl.GetComponent<MainScript>().MessagePanel.GetComponentsInChildren<Transform>()[1].GetComponentsInChildren<Transform>()[1].GetComponent<Text>().text	=	"Internet Connection Failed!";
 					DownloadList.Remove(node);
+					if(DownloadList.Count < 1)
+					{
+						Screen.sleepTimeout			=	SleepTimeout.SystemSetting;
+					}
+					yield break;
 				}else{
 					LastProgress		=	url.progress;
 					LastTime			=	Time.time;

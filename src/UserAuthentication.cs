@@ -24,12 +24,12 @@ public class UserAuthentication : MonoBehaviour
     {
         yield return new WaitForSeconds(1f);
 
-        if (System.IO.File.Exists(Application.persistentDataPath + "/UserAcount/user.txt") && Application.internetReachability == NetworkReachability.ReachableViaLocalAreaNetwork)
+        if (System.IO.File.Exists(Application.persistentDataPath + "/UserAcount/user.txt") && Application.internetReachability != NetworkReachability.NotReachable)
         {
             LoadingPage.SetActive(true);
             StartCoroutine(CheckUserAcount());
         }
-        else if(Application.internetReachability == NetworkReachability.ReachableViaLocalAreaNetwork)
+        else if(Application.internetReachability != NetworkReachability.NotReachable)
         {
             ProfilePage.SetActive(true);
             MessageBox.SetActive(true);
@@ -53,6 +53,10 @@ public class UserAuthentication : MonoBehaviour
         if(userFile.text.Trim() != string.Empty)
         {
             SignIn(userFile.text.Split(':')[0],userFile.text.Split(':')[1]);
+        }
+        else
+        {
+            LoadingPage.SetActive(false);
         }
     }
 

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
@@ -39,10 +40,17 @@ public class OnlineJobsTests : SceneTest
     public void StartOnlineDownloadsAndCachesTheList()
     {
         StartOnline();
+        // Mobile data is as online as a local network.
+        Application.internetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
         Until(() => Items("JournalItem") == 2 && Text("MessageText") == "Please Sign-In or Sign-Up");
         Assert.True(File.Exists(Data + "/xml/List.xml"));
         Assert.True(File.Exists(Data + "/Images/Danesh.png"));
         Assert.True(Main.ProfilePage.activeSelf);
+
+        // A failed list download falls back to the cached list.
+        HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9");
+        Start(true);
+        Until(() => Items("JournalItem") == 2);
     }
 
     [Fact]
@@ -83,6 +91,12 @@ public class OnlineJobsTests : SceneTest
 
         Start(true);
         Until(() => Text("MessageText") == "Welcome\nReader");
+
+        // An empty saved account signs no one in and leaves no loading page.
+        File.WriteAllText(Data + "/UserAcount/user.txt", "");
+        Start(true);
+        Program.Frames(1.5);
+        Assert.False(Main.LoadingPage.activeSelf);
     }
 
     [Fact]
@@ -142,6 +156,18 @@ public class OnlineJobsTests : SceneTest
         Until(() => Main.MessagePanel.activeSelf && Listed("Nature2"));
         Assert.Equal("Download", Sprite("Nature2/DownloadPlay"));
         Assert.False(File.Exists(Data + "/AssetBundles/Nature2"));
+
+        // A download that stalls for ten seconds is given up once: the list comes back once.
+        using TcpListener stalled = new TcpListener(IPAddress.Loopback, 0);
+        stalled.Start();
+        HttpClient.DefaultProxy = new WebProxy("http://" + stalled.LocalEndpoint);
+        Main.MessagePanel.SetActive(false);
+        Click("Nature1", "OnItemClick");
+        Program.Frames(11);
+        Until(() => Main.MessagePanel.activeSelf);
+        Program.Frames(0.5);
+        Assert.Equal(2, Items("JournalItem"));
+        Assert.Equal(SleepTimeout.SystemSetting, Screen.sleepTimeout);
     }
 
     [Fact]
