@@ -159,7 +159,7 @@ public class MainScript : MonoBehaviour {
 
 	public void OnClearList()
 	{
-		GameObject[] Items	=	GameObject.FindGameObjectsWithTag("JournalItem") as GameObject[];
+		GameObject[] Items	=	GameObject.FindGameObjectsWithTag("JournalItem");
 		if(Items.Length > 0)
 		{
 			for(int a = 0; a < Items.Length; a++)
@@ -190,7 +190,7 @@ public class MainScript : MonoBehaviour {
 	{
 		GameObject Clone = Instantiate(JournalItem,new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
 		Clone.transform.SetParent(JournalListGrid.transform, false);
-		Clone.transform.name			=	node.Name.ToString();
+		Clone.transform.name			=	node.Name;
 		Clone.GetComponentsInChildren<Transform>()[3].GetComponent<Image>().sprite	=	CurrentBTNSprite;
 		if(node.Attributes["lang"].Value == "farsi")
 		{
@@ -297,7 +297,7 @@ public class MainScript : MonoBehaviour {
 
 	public void OnClearFavList()
 	{
-		GameObject[] Items	=	GameObject.FindGameObjectsWithTag("FavItem") as GameObject[];
+		GameObject[] Items	=	GameObject.FindGameObjectsWithTag("FavItem");
 		if(Items.Length > 0)
 		{
 			for(int a = 0; a < Items.Length; a++)
@@ -327,7 +327,7 @@ public class MainScript : MonoBehaviour {
 	{
 		GameObject Clone = Instantiate(FavItem,new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
 		Clone.transform.SetParent(FavListGrid.transform, false);
-		Clone.transform.name			=	node.Name.ToString();
+		Clone.transform.name			=	node.Name;
 		Clone.GetComponentsInChildren<Transform>()[3].GetComponent<Image>().sprite	=	CurrentBTNSprite;
 		if(node.Attributes["lang"].Value == "farsi")
 		{
