@@ -245,7 +245,6 @@ public class MainScript : MonoBehaviour {
 			yield return sendData;
 			if(sendData.isDone && string.IsNullOrEmpty(sendData.error))
 			{
-				FaveNodes = new string[sendData.text.Split(':').Length];
 				FaveNodes = sendData.text.Split(':');
 			}
 		}
