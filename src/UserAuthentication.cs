@@ -160,9 +160,9 @@ public class UserAuthentication : MonoBehaviour
             print(sendData.text);
             if (!sendData.text.Equals("Email or Password field is wrong!") && !sendData.text.Equals("Your account is not activated!"))
             {
-                System.IO.StreamWriter sr = System.IO.File.CreateText(Application.persistentDataPath + "/UserAcount/user.txt");
-                sr.WriteLine(email + ":" + pass + ":" + sendData.text.Split(':')[1]);
-                sr.Close();
+                System.IO.StreamWriter writer = System.IO.File.CreateText(Application.persistentDataPath + "/UserAcount/user.txt");
+                writer.WriteLine(email + ":" + pass + ":" + sendData.text.Split(':')[1]);
+                writer.Close();
 
                 SendMessage("Home");
                 LoadingPage.SetActive(false);
